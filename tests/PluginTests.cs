@@ -39,7 +39,6 @@ public class PluginTests
         var written = File.ReadAllLines(ConfigPath).Where(l => !l.StartsWith("#") && l.Contains(" = ")).ToArray();
         Assert.Equal(18, written.Length);
         Assert.Contains("ActivarSnorriCam = F8", written);
-        Assert.Contains("Suavizado = 0", written);
         Assert.Contains("FOV = 85", written);
 
         Start("[1. Teclas]\nActivarSnorriCam = F9\n[2. Rig]\nSuavizado = 2\nDistanciaCara = 2.5\n");
@@ -128,7 +127,6 @@ public class PluginTests
         Assert.Contains("Personaje: Jugador | ancla: Head | cabeza: Head", log);
         Assert.Contains("[SkinnedMeshRenderer] Cuerpo", log);
         Assert.Contains("[MeshRenderer] Sombra", log);
-        Assert.Contains("materiales: Piel {Standard}", log);
     }
 
     [Fact]

@@ -44,16 +44,16 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        private readonly string _sourceName;
 
-        public string SourceName { get; }
+        public ManualLogSource(string sourceName) { _sourceName = sourceName; }
 
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
 
         private void Log(string level, object data)
         {
-            var line = "[" + level.PadRight(7) + ":" + SourceName + "] " + data;
+            var line = "[" + level.PadRight(7) + ":" + _sourceName + "] " + data;
             Console.WriteLine(line);
             Directory.CreateDirectory("BepInEx");
             File.AppendAllText(Path.Combine("BepInEx", "LogOutput.log"), line + Environment.NewLine);
@@ -70,17 +70,15 @@ namespace BepInEx.Configuration
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
+        private readonly T _min, _max;
+
         public AcceptableValueRange(T minValue, T maxValue)
         {
-            MinValue = minValue;
-            MaxValue = maxValue;
+            _min = minValue;
+            _max = maxValue;
         }
 
-        public T MinValue { get; }
-        public T MaxValue { get; }
-
-        public override object Clamp(object value) =>
-            MinValue.CompareTo(value) > 0 ? MinValue : MaxValue.CompareTo(value) < 0 ? MaxValue : value;
+        public override object Clamp(object value) => _min.CompareTo(value) > 0 ? _min : _max.CompareTo(value) < 0 ? _max : value;
     }
 
     public class ConfigDescription
@@ -98,8 +96,8 @@ namespace BepInEx.Configuration
     public abstract class ConfigEntryBase
     {
         internal string Section, Key;
-        public ConfigDescription Description { get; internal set; }
-        public object DefaultValue { get; internal set; }
+        internal ConfigDescription Description;
+        internal object DefaultValue;
         public abstract object BoxedValue { get; set; }
     }
 

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public enum KeyCode { None = 0, Return = 13, F6 = 287, F7 = 288, F8 = 289, F9 = 290, Mouse0 = 323 }
 
@@ -109,22 +109,20 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        private Transform _parent;
-
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Transform parent => _parent;
+        public Transform parent { get; private set; }
 
         public Vector3 position
         {
-            get => _parent == null ? localPosition : _parent.position + _parent.rotation * localPosition;
-            set => localPosition = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * (value - _parent.position);
+            get => parent == null ? localPosition : parent.position + parent.rotation * localPosition;
+            set => localPosition = parent == null ? value : Quaternion.Inverse(parent.rotation) * (value - parent.position);
         }
 
         public Quaternion rotation
         {
-            get => _parent == null ? localRotation : _parent.rotation * localRotation;
-            set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+            get => parent == null ? localRotation : parent.rotation * localRotation;
+            set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
         public Vector3 eulerAngles => rotation.eulerAngles;
@@ -134,13 +132,13 @@ namespace UnityEngine
         {
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
-            _parent = parent;
+            this.parent = parent;
             if (!worldPositionStays) return;
             position = worldPosition;
             rotation = worldRotation;
         }
 
-        public bool IsChildOf(Transform parent) => this == parent || (_parent != null && _parent.IsChildOf(parent));
+        public bool IsChildOf(Transform parent) => this == parent || (this.parent != null && this.parent.IsChildOf(parent));
     }
 
     public class Camera : Behaviour
@@ -196,10 +194,7 @@ namespace UnityEngine
         public static string LayerToName(int layer) => layer >= 0 && layer < BuiltIn.Length ? BuiltIn[layer] : "";
     }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
 
     public class BoxCollider : Collider
     {
@@ -215,7 +210,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        /// <summary>The nearest enabled box that the ray meets within maxDistance (slab test in the box's frame).</summary>
+        /// <summary>The nearest box that the ray meets within maxDistance (slab test in the box's frame).</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
@@ -223,7 +218,6 @@ namespace UnityEngine
             bool hit = false;
             foreach (var box in Object.FindObjectsOfType<BoxCollider>())
             {
-                if (!box.enabled) continue;
                 var inverse = Quaternion.Inverse(box.transform.rotation);
                 Vector3 o = inverse * (origin - box.transform.position) - box.center, d = inverse * direction;
                 float near = 0f, far = maxDistance;
@@ -249,7 +243,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / PI;
 
         public static float Sin(float f) => (float)Math.Sin(f);
-        public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
 
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
@@ -276,7 +269,7 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Math.Max(0f, Math.Min(1f, t));
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
